@@ -102,6 +102,11 @@ public partial class ServerController : NetworkBehaviour
     public SyncListPlayerStatList _syncPlayerStats = new SyncListPlayerStatList();
     public PlaneController planeController;
 
+    void OnListChanged(SyncListPlayerStatList.Operation op, int index)
+    {
+        Debug.Log("List changed: " + op + " at " + index);
+    }
+
     void Start()
     {
         _syncPlayerStats.Callback = OnListChanged;

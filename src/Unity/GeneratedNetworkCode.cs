@@ -29,7 +29,7 @@ public class GeneratedNetworkCode
     static public ServerController.SyncListPlayerStatList _ReadSyncListPlayerStatList_ServerController(NetworkReader reader)
     {
         var t = new ServerController.SyncListPlayerStatList();
-
+        _ReadStructSyncListPlayerStatList_ServerController(reader, t);
         return t;
     }
 

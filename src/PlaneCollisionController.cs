@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PlaneCollisionController : MonoBehaviour
+{
+    public bool isAttached = true;
+}
