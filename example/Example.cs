@@ -71,6 +71,17 @@ public static class Example
         Print("Server copy after Start and Update on the client copy", server);
         Print("Client copy", client);
 
+        NetworkServer.active = false;
+        client.UpdatePlayerSettings(stats);
+        NetworkServer.active = true;
+        NetworkClient.active = false;
+        client.UpdatePlayerSettings(stats);
+        Plane("Plane joining while no client runs", 4, true, "NonLocalPlayer");
+        host.SendMessage("Update");
+        Print("Guards logged their errors; server copy", server);
+        Print("Client copy, unchanged", client);
+        NetworkClient.active = true;
+
         var spinner = new GameObject("Spinner");
         spinner.AddComponent<WaitingRotater>();
         for (int i = 0; i < 50; i++)

@@ -143,7 +143,7 @@ namespace UnityEngine.Networking
 
         protected static void RegisterSyncListDelegate(Type invokeClass, int cmdHash, CmdDelegate func)
         {
-            s_Delegates[cmdHash] = func;
+            RegisterCommandDelegate(invokeClass, cmdHash, func);
         }
 
         protected void SendCommandInternal(NetworkWriter writer, int channelId, string cmdName)
