@@ -66,6 +66,7 @@ public static class Example
         server.OnSerialize(writer, true);
         client.OnDeserialize(new NetworkReader(writer.ToArray()), true);
         Print("Client copy after the initial state", client);
+        Plane("Plane joining before the client copy starts", 4, true, "NonLocalPlayer");
         client.gameObject.SendMessage("Start");
         client.gameObject.SendMessage("Update");
         Print("Server copy after Start and Update on the client copy", server);
@@ -76,7 +77,7 @@ public static class Example
         NetworkServer.active = true;
         NetworkClient.active = false;
         client.UpdatePlayerSettings(stats);
-        Plane("Plane joining while no client runs", 4, true, "NonLocalPlayer");
+        Plane("Plane joining while no client runs", 5, true, "NonLocalPlayer");
         host.SendMessage("Update");
         Print("Guards logged their errors; server copy", server);
         Print("Client copy, unchanged", client);

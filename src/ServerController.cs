@@ -226,7 +226,10 @@ public partial class ServerController : NetworkBehaviour
     [Command]
     void CmdAddPlayer(SyncListPlayerStatList sL, NetworkInstanceId idIn, bool aliveIn, bool eAIN, bool bAIN, bool pAIN, bool wAIN, bool rAIN)
     {
-        AddPlayer(_syncPlayerStats, idIn, aliveIn, eAIN, bAIN, pAIN, wAIN, rAIN);
+        if (_syncPlayerStats.ToList().Any(x => x.playerID == idIn) == false)
+        {
+            AddPlayer(_syncPlayerStats, idIn, aliveIn, eAIN, bAIN, pAIN, wAIN, rAIN);
+        }
 
     }
     void AddPlayer(SyncListPlayerStatList sL, NetworkInstanceId idIn, bool aliveIn, bool eAIN, bool bAIN, bool pAIN, bool wAIN, bool rAIN)

@@ -113,12 +113,13 @@ public class ScriptTests : IDisposable
     public void ClientStartAndUpdateReachServerThroughCommands()
     {
         server.gameObject.SendMessage("Start");
+        Plane(2, true, "NonLocalPlayer");
         var client = ClientCopy();
         client.gameObject.SendMessage("Start");
         Plane(4, true, "NonLocalPlayer", false);
         client.gameObject.SendMessage("Update");
         client.gameObject.SendMessage("Update");
-        Assert.Equal(new uint[] { 1, 1, 4 }, Ids(server));
+        Assert.Equal(new uint[] { 1, 2, 4 }, Ids(server));
         Assert.False(server._syncPlayerStats.GetItem(2).wA);
         Assert.True(server._syncPlayerStats.GetItem(2).rA);
         Assert.Equal(server._syncPlayerStats, client._syncPlayerStats);
