@@ -1,11 +1,8 @@
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.Networking;
 
 namespace Unity
 {
-[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 public class GeneratedNetworkCode
 {
     static public void _ReadStructSyncListPlayerStatList_ServerController(NetworkReader reader, ServerController.SyncListPlayerStatList instance)
